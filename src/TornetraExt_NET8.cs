@@ -7,6 +7,10 @@ using CrystalDecisions.ReportAppServer.ClientDoc;
 using CrystalDecisions.ReportAppServer.Controllers;
 using CrystalDecisions.ReportAppServer.DataDefModel;
 using CrystalDecisions.ReportAppServer.ReportDefModel;
+using V8PaperSource = CrystalDecisions.ReportAppServer.ReportDefModel.CrPaperSourceEnum;
+using V8PaperOrientation = CrystalDecisions.ReportAppServer.ReportDefModel.CrPaperOrientationEnum;
+using V8PaperSize = CrystalDecisions.ReportAppServer.ReportDefModel.CrPaperSizeEnum;
+using V8PrinterDuplex = CrystalDecisions.ReportAppServer.ReportDefModel.CrPrinterDuplexEnum;
 #endregion
 
 namespace GaltaVex

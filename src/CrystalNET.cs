@@ -115,7 +115,7 @@ namespace GaltaVex
 			}
 			set
 			{
-				// Load runs first, so a failed load leaves the previous name in place.
+				// Load runs first and closes the previous report, so a failed load leaves no name.
 				this.Load(value);
 				_reportName = value;
 			}
@@ -240,9 +240,9 @@ namespace GaltaVex
 			// process.
 			lock(syncLockLoad)
 			{
-				// The previous report is closed only when a name was recorded. A fresh
-				// ReportDocument replaces the disposed one so the next Load has an engine to work
-				// with.
+				// The previous report is closed only when a name was recorded, and its name is
+				// dropped, so that a failed load does not close it again. A fresh ReportDocument
+				// replaces the disposed one so the next Load has an engine to work with.
 				if (_reportName != null && _reportName !="")
 				{
 					log(instanceID,"close report",LOG_LEVEL.TRACE);
@@ -255,6 +255,7 @@ namespace GaltaVex
 						crpe = null;
 						CallGCCollect();
 						crpe = new ReportDocument();
+						_reportName = "";
 					}
 					catch (Exception e)
 					{
@@ -627,7 +628,11 @@ namespace GaltaVex
 		public bool Execute()
 		{
 			if (Output == V8CrOutput.toPreview)
-				Preview(this.AllowPrint, this.AllowExport);
+			{
+				// Print pressed in the preview prints the report.
+				if (Preview(this.AllowPrint, this.AllowExport))
+					this.Print();
+			}
 			else
 				if (Output == V8CrOutput.toExport)
 				this.Export(ExportOptions.FileType,ExportOptions.FileName);

@@ -81,8 +81,8 @@ namespace GaltaVex
                             ((ToolStrip)ctr).Items.Insert(index, tb);
                             break;
                         }
+                        index++;
                     }
-                    index++;
                 }
             }
         }

@@ -29,6 +29,7 @@ namespace Example
 				}
 				report.ReportName = args[0];
 				report.setPreviewDesc(Path.GetFileName(args[0]));
+				report.ExportOptions.defaultExportPath = Directory.GetCurrentDirectory();
 				report.Output = V8CrOutput.toPreview;
 				for (; i < args.Length; i++)
 				{

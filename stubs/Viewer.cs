@@ -23,6 +23,7 @@ namespace CrystalDecisions.Windows.Forms
             toolStrip.Items.AddRange(new ToolStripItem[] { exportButton, printButton, new ToolStripSeparator(), pagesLabel });
             text.Multiline = true;
             text.ReadOnly = true;
+            text.TabStop = false;
             text.ScrollBars = ScrollBars.Both;
             text.Dock = DockStyle.Fill;
             text.Font = new Font(FontFamily.GenericMonospace, 10);

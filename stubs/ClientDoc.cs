@@ -12,7 +12,6 @@ namespace CrystalDecisions.ReportAppServer.ClientDoc
 {
     public interface ISCDReportClientDocument
     {
-        CeLocale LocaleID { get; set; }
         DataDefController DataDefController { get; }
         DatabaseController DatabaseController { get; }
         SubreportController SubreportController { get; }
@@ -45,7 +44,7 @@ namespace CrystalDecisions.ReportAppServer.ClientDoc
     {
         private int pages;
 
-        public ReportClientDocument()
+        internal ReportClientDocument()
         {
             Close();
         }

@@ -46,12 +46,13 @@ namespace CrystalNET.Tests
         {
             GaltaVex.CrystalNET report = Open();
             report.setPreviewDesc("Orders");
-            string title = null;
+            string title = null, export = null;
             int copy = -1, stock = -1;
 
             Func<Exception> failure = OnPreview((form, items) =>
             {
                 title = form.Text;
+                export = items.Cast<ToolStripItem>().Single(i => i.Available && i.ImageIndex == 8).Text;
                 ToolStripItem[] print = PrintButtons(items);
                 copy = items.IndexOf(print[0]);
                 stock = items.IndexOf(print[1]);
@@ -60,6 +61,7 @@ namespace CrystalNET.Tests
             Assert.True(report.Preview(true, true));
             Assert.Null(failure());
             Assert.Equal("Orders", title);
+            Assert.Equal("Export", export);
             Assert.Equal(stock - 1, copy);
 
             report.Output = V8CrOutput.toPreview;
@@ -69,16 +71,16 @@ namespace CrystalNET.Tests
         }
 
         [Fact]
-        public void APreviewWithoutAllowPrintHasNoPrintButton()
+        public void APreviewWithoutAllowPrintAndAllowExportHasNoPrintOrExportButton()
         {
             GaltaVex.CrystalNET report = Open();
             string[] shown = null;
 
             Func<Exception> failure = OnPreview((form, items) =>
                 shown = items.Cast<ToolStripItem>().Where(i => i.Available).Select(i => i.Text + i.ToolTipText).ToArray());
-            Assert.False(report.Preview(false, true));
+            Assert.False(report.Preview(false, false));
             Assert.Null(failure());
-            Assert.Equal(new[] { "ExportExport Report", "", "3 pagesPage count" }, shown);
+            Assert.Equal(new[] { "", "3 pagesPage count" }, shown);
         }
     }
 }

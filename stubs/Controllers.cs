@@ -181,7 +181,7 @@ namespace CrystalDecisions.ReportAppServer.Controllers
         public string PrinterName { get; set; } = "";
         public int NumberOfCopies { get; set; } = 1;
         public bool Collated { get; set; }
-        public CrPrinterDuplexEnum PrinterDuplex { get; set; }
+        public CrPrinterDuplexEnum PrinterDuplex { get; }
         public string JobTitle { get; set; } = "";
 
         public void RemoveAllPrinterPageRanges()

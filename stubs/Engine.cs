@@ -55,12 +55,13 @@ namespace CrystalDecisions.CrystalReports.Engine
             string folder = Path.Combine(html.HTMLBaseFolderName, Path.GetFileNameWithoutExtension(ReportClientDocument.FileName));
             string name = Path.GetFileNameWithoutExtension(html.HTMLFileName);
             int pages = html.HTMLEnableSeparatedPages ? ReportClientDocument.GetLastPageNumber(null) : 1;
+            string text = WebUtility.HtmlEncode(ReportClientDocument.Render());
             Directory.CreateDirectory(folder);
             for (int n = 1; n <= pages; n++)
             {
                 string page = name + (html.HTMLEnableSeparatedPages ? n.ToString() : "");
                 File.WriteAllText(Path.Combine(folder, page + ".htm"), "<html>\n<head>\n<title>" + page + "</title>\n</head>\n<body>\n<pre>\n"
-                    + WebUtility.HtmlEncode(ReportClientDocument.Render()) + "</pre>\n</body>\n</html>\n");
+                    + text + "</pre>\n</body>\n</html>\n");
             }
         }
     }

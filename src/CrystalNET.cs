@@ -122,7 +122,7 @@ namespace GaltaVex
 		}
 		/// <summary>
 		/// GCFinished skips a collection while another one is still running. Low latency mode is
-		/// set before collecting.
+		/// set before collecting, and the previous mode is restored afterwards.
 		/// </summary>
 		static void ThreadProc() 
 		{
@@ -131,10 +131,14 @@ namespace GaltaVex
 				if (GCFinished)
 				{
 					GCFinished = false;
+					System.Runtime.GCLatencyMode latencyMode = System.Runtime.GCSettings.LatencyMode;
 					System.Runtime.GCSettings.LatencyMode = System.Runtime.GCLatencyMode.LowLatency;
 					System.GC.Collect();
 					System.GC.WaitForPendingFinalizers();
+					System.Runtime.GCSettings.LatencyMode = latencyMode;
 				}
+				else
+					return;
 			}
 			catch (Exception e)
 			{
@@ -342,6 +346,7 @@ namespace GaltaVex
 		{
 			log(instanceID,"start priting",LOG_LEVEL.TRACE);
 			_printended = false;
+			int toPage = printerSettings.ToPage;
 			try
 			{
 				try
@@ -351,8 +356,9 @@ namespace GaltaVex
 					try
 					{
 						rc = new RequestContextClass();
-						// ToPage is clamped between 1 and the last page. For example, with a
-						// 12-page report, 0 becomes 1 and 50 becomes 12.
+						// ToPage is clamped between 1 and the last page for this job, and the
+						// caller's value is put back afterwards. For example, with a 12-page
+						// report, 0 becomes 1 and 50 becomes 12.
 						printerSettings.ToPage = Math.Min(Math.Max(1, printerSettings.ToPage), rcd.ReportSource.GetLastPageNumber(rc));
 					}
 					catch(Exception)
@@ -377,6 +383,7 @@ namespace GaltaVex
 			{
 				// Printended turns true again even when printing throws.
 				_printended = true;
+				printerSettings.ToPage = toPage;
 			}
 
 			return true;
@@ -456,7 +463,8 @@ namespace GaltaVex
 		/// target directory. Pages whose names start with the export name are moved up into the
 		/// target directory and renamed to the requested extension. For example, exporting
 		/// "out.html" turns "out1.htm" into "out1.html". Images are then moved into the target's
-		/// "images" folder. The page folder is removed, and any failure there is ignored.
+		/// "images" folder, which is made when missing. Pages and images of an earlier export with
+		/// the same names are replaced. The page folder is removed, and any failure there is ignored.
 		/// </summary>
 		private void transformHtmlFiles(string fileName, FileInfo fileInfo)
 		{
@@ -484,6 +492,7 @@ namespace GaltaVex
 				
 				FileInfo exportedF2 = new FileInfo(exportedFile);
 				String file = fileInfo.DirectoryName + "\\" + exportedF2.Name;
+				File.Delete(file);
 				File.Move(exportedFile, file); 
 
 				//set utf-8 encoding
@@ -495,8 +504,10 @@ namespace GaltaVex
 			{
 				htmlDir = new DirectoryInfo(pages_folder + "\\images\\");
 				htmlFiles = htmlDir.GetFiles("*.*");
+				Directory.CreateDirectory(fileInfo.DirectoryName + "\\images");
 				foreach (FileInfo f in htmlFiles)
 				{			
+					File.Delete(fileInfo.DirectoryName + "\\images\\" + f.Name);
 					File.Move(f.FullName, fileInfo.DirectoryName + "\\images\\" + f.Name);
 				} 
 				Directory.Delete(pages_folder + "\\images", true);

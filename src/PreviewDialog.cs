@@ -177,6 +177,12 @@ namespace GaltaVex
 					this.printerSettings.FromPage = Math.Max(1,pd.PrinterSettings.FromPage);
 					this.printerSettings.ToPage = pd.PrinterSettings.ToPage;
 				}
+				else
+				{
+					// All pages are stored as the range from 1 to the all-pages marker.
+					this.printerSettings.FromPage = 1;
+					this.printerSettings.ToPage = UInt16.MaxValue;
+				}
 				this.printerSettings.Collate = pd.PrinterSettings.Collate;
 				this.printerSettings.Copies = pd.PrinterSettings.Copies;
 			}

@@ -318,8 +318,8 @@ namespace GaltaVex
             ParameterFieldDiscreteValue val;
             Values newParameterValues;
             // A null value becomes the type's zero value: false, 0, an empty string or
-            // default(DateTime). This keeps the log call and the value setters below from
-            // receiving null. Unsupported types have no case, so null stays null for them.
+            // default(DateTime). This keeps the value setters below from receiving null.
+            // Unsupported types have no case, so null stays null for them.
             if (parameterValue == null)
                 switch (ParamType)
                 {
@@ -351,14 +351,14 @@ namespace GaltaVex
                     case V8ParamFieldType.CurrencyParameter: parameterValue = Convert.ToDouble(parameterValue); break;
                     case V8ParamFieldType.DateParameter: parameterValue = Convert.ToDateTime(parameterValue); break;
                     case V8ParamFieldType.DateTimeParameter: parameterValue = Convert.ToDateTime(parameterValue); break;
-                    case V8ParamFieldType.NumberParameter: parameterValue = Convert.ToInt32(parameterValue); break;
+                    case V8ParamFieldType.NumberParameter: parameterValue = Convert.ToDouble(parameterValue); break;
                     case V8ParamFieldType.StringParameter: parameterValue = parameterValue.ToString(); break;
                     case V8ParamFieldType.TimeParameter: parameterValue = Convert.ToDateTime(parameterValue); break;
                 }
 
             // Makes sure a collection exists before it is cloned for multi-value parameters.
             if (((ISCRParameterField)crpeParameterField).CurrentValues == null) ((ISCRParameterField)crpeParameterField).CurrentValues = new Values();
-            Utils.log("AddCurrentValue(\"" + Name + "\", " + parameterValue.ToString() + "); ReportName = " + reportName, LOG_LEVEL.TRACE);
+            Utils.log("AddCurrentValue(\"" + Name + "\", " + Convert.ToString(parameterValue) + "); ReportName = " + reportName, LOG_LEVEL.TRACE);
 
             // For multi-value parameters a copy of the current values is extended and written back
             // as a whole through the controller. The field's own collection is not changed in

@@ -56,11 +56,22 @@ namespace CrystalNET.Tests
             string separate = Directory.CreateDirectory(Path.GetTempFileName() + ".d").FullName;
 
             report.ExportOptions.HtmlSeparatePages = false;
-            report.Export(V8ExportFormatType.HTML40, Path.Combine(single, "out.html"));
+            // An image the engine writes beside the pages goes to the images folder, and a second
+            // export to the same name replaces the page and the image.
+            string images = Path.Combine(single, "sample", "images");
+            foreach (string image in new[] { "first", "second" })
+            {
+                Directory.CreateDirectory(images);
+                File.WriteAllText(Path.Combine(images, "logo.gif"), image);
+                report.Export(V8ExportFormatType.HTML40, Path.Combine(single, "out.html"));
+            }
             report.ExportOptions.HtmlSeparatePages = true;
             report.Export(V8ExportFormatType.HTML40, Path.Combine(separate, "out.html"));
 
-            Assert.Equal(new[] { Path.Combine(single, "out.html") }, Directory.GetFileSystemEntries(single));
+            string[] entries = Directory.GetFileSystemEntries(single);
+            Array.Sort(entries);
+            Assert.Equal(new[] { "images", "out.html" }, Array.ConvertAll(entries, Path.GetFileName));
+            Assert.Equal("second", File.ReadAllText(Path.Combine(single, "images", "logo.gif")));
             string[] pages = Directory.GetFileSystemEntries(separate);
             Array.Sort(pages);
             Assert.Equal(new[] { "out1.html", "out2.html", "out3.html" }, Array.ConvertAll(pages, Path.GetFileName));
@@ -86,6 +97,10 @@ namespace CrystalNET.Tests
             Assert.Equal(new[] { "Printer: Office", "Pages: 1-3", "Copies: 2, collated: True",
                 "Paper: crPaperSizeA4, crPaperOrientationLandscape, crPaperSourceManual", "Report: " + Sample }, new ArraySegment<string>(job, 1, 5));
             Assert.True(report.Printended);
+
+            // The last page of one job does not limit the next report's.
+            report.Load(Write("pages 5"));
+            Assert.Contains("Pages: 1-5", Printed(() => report.Print()));
 
             report.PrinterSettings.FromPage = -3;
             report.PrinterSettings.ToPage = 0;

@@ -10,21 +10,21 @@ namespace CrystalNET.Tests
 {
     public class PreviewTests
     {
-        // Runs action on the preview's toolbar once the preview is open, then closes it.
-        static Func<Exception> OnPreview(Action<Form, ToolStripItemCollection> action)
+        // Runs action on the first open form that matches once it shows, then closes it.
+        static Func<Exception> OnForm(Func<Form, bool> match, Action<Form> action)
         {
             Exception failure = null;
             Timer timer = new Timer();
             timer.Interval = 300;
             timer.Tick += delegate
             {
-                Form form = Application.OpenForms.OfType<PreviewDialog>().FirstOrDefault();
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(match);
                 if (form == null || !form.Visible)
                     return;
                 timer.Dispose();
                 try
                 {
-                    action(form, form.Controls.OfType<CrystalReportViewer>().Single().Controls.OfType<ToolStrip>().Single().Items);
+                    action(form);
                 }
                 catch (Exception e)
                 {
@@ -34,6 +34,13 @@ namespace CrystalNET.Tests
             };
             timer.Start();
             return () => failure;
+        }
+
+        // Runs action on the preview's toolbar once the preview is open, then closes it.
+        static Func<Exception> OnPreview(Action<Form, ToolStripItemCollection> action)
+        {
+            return OnForm(f => f is PreviewDialog, form =>
+                action(form, form.Controls.OfType<CrystalReportViewer>().Single().Controls.OfType<ToolStrip>().Single().Items));
         }
 
         static ToolStripItem[] PrintButtons(ToolStripItemCollection items)
@@ -68,6 +75,30 @@ namespace CrystalNET.Tests
             failure = OnPreview((form, items) => PrintButtons(items)[0].PerformClick());
             Assert.StartsWith("Print job: ", Printed(() => report.Execute())[0]);
             Assert.Null(failure());
+        }
+
+        [Fact]
+        public void AllPagesInPrinterSetupReplacesAStoredPageRange()
+        {
+            GaltaVex.CrystalNET report = Open();
+            report.PrinterSettings.FromPage = 2;
+            report.PrinterSettings.ToPage = 2;
+            Func<Exception> setup = null;
+
+            report.Output = V8CrOutput.toPreview;
+            Func<Exception> failure = OnPreview((form, items) =>
+            {
+                setup = OnForm(f => f.Text == "Print", dialog =>
+                {
+                    dialog.Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<RadioButton>()).Single(r => r.Text == "&All").Checked = true;
+                    ((Button)dialog.AcceptButton).PerformClick();
+                });
+                items.Cast<ToolStripItem>().Single(i => i.ToolTipText == "Printer Setup").PerformClick();
+                PrintButtons(items)[0].PerformClick();
+            });
+            Assert.Contains("Pages: 1-3", Printed(() => report.Execute()));
+            Assert.Null(failure());
+            Assert.Null(setup());
         }
 
         [Fact]

@@ -92,7 +92,8 @@ namespace CrystalNET.Tests
                 "parameter B1 Boolean single", "parameter B2 Boolean single", "parameter B3 Boolean single",
                 "parameter N Int32s single", "parameter C Currency single", "parameter D Date single",
                 "parameter T Time single", "parameter S String single", "parameter ZB Boolean single",
-                "parameter ZN Number single", "parameter ZS String single", "parameter ZD DateTime single"));
+                "parameter ZN Number single", "parameter ZS String single", "parameter ZD DateTime single",
+                "parameter F Number single"));
             report.setParameter("B1", 1, false);
             report.setParameter("B2", "0", false);
             report.setParameter("B3", "True", false);
@@ -103,12 +104,13 @@ namespace CrystalNET.Tests
             report.setParameter("S", 7, false);
             foreach (string name in new[] { "ZB", "ZN", "ZS", "ZD" })
                 report.setParameter(name, null, false);
+            report.setParameter("F", 2.75, false);
 
             Assert.Equal(new[] {
                 "Parameter B1: True", "Parameter B2: False", "Parameter B3: True", "Parameter N: 42",
                 "Parameter C: 2.5", "Parameter D: 01/31/2026 00:00:00", "Parameter T: 01/31/2026 13:45:00",
                 "Parameter S: 7", "Parameter ZB: False", "Parameter ZN: 0", "Parameter ZS: ",
-                "Parameter ZD: 01/01/0001 00:00:00" }, Array.FindAll(Exported(report), l => l.StartsWith("Parameter ")));
+                "Parameter ZD: 01/01/0001 00:00:00", "Parameter F: 2.75" }, Array.FindAll(Exported(report), l => l.StartsWith("Parameter ")));
             Assert.Equal(V8ParamFieldType.CurrencyParameter, report.ParamFields.getParamByName("C").ParamType);
             Assert.Throws<FormatException>(() => report.setParameter("B1", "maybe", false));
         }

@@ -45,7 +45,7 @@ namespace GaltaVex
             set
             {
                 PrintOptions temp = printOutputController.GetPrintOptions();
-                ((ISCRPrintOptions)temp).PaperSource = value;
+                temp.PaperSource = value;
                 printOutputController.ModifyPrintOptions(temp);
             }
         }
@@ -56,7 +56,7 @@ namespace GaltaVex
             set
             {
                 PrintOptions temp = printOutputController.GetPrintOptions();
-                ((ISCRPrintOptions)temp).PaperOrientation = value;
+                temp.PaperOrientation = value;
                 printOutputController.ModifyPrintOptions(temp);
             }
         }
@@ -67,7 +67,7 @@ namespace GaltaVex
             set
             {
                 PrintOptions temp = printOutputController.GetPrintOptions();
-                ((ISCRPrintOptions)temp).PaperSize = value;
+                temp.PaperSize = value;
                 printOutputController.ModifyPrintOptions(temp);
             }
         }
@@ -78,7 +78,7 @@ namespace GaltaVex
             set
             {
                 PrintOptions temp = printOutputController.GetPrintOptions();
-                ((ISCRPrintOptions)temp).PaperSource = value;
+                temp.PaperSource = value;
                 printOutputController.ModifyPrintOptions(temp);
             }
         }
@@ -137,26 +137,26 @@ namespace GaltaVex
         /// </summary>
         internal PrintReportOptions getSettings()
         {
-            ((ISCRPrintReportOptions)settings).RemoveAllPrinterPageRanges();
-            ((ISCRPrintReportOptions)settings).AddPrinterPageRange(System.Math.Max(1, fromPage), toPage);
+            settings.RemoveAllPrinterPageRanges();
+            settings.AddPrinterPageRange(System.Math.Max(1, fromPage), toPage);
             return settings;
         }
         #region Auto Properties...
         public V8PrinterDuplex CanDuplex
         {
-            get { return ((ISCRPrintReportOptions)settings).PrinterDuplex; }
+            get { return settings.PrinterDuplex; }
         }
 
         public bool Collate
         {
-            get { return ((ISCRPrintReportOptions)settings).Collated; }
-            set { ((ISCRPrintReportOptions)settings).Collated = value; }
+            get { return settings.Collated; }
+            set { settings.Collated = value; }
         }
 
         public int Copies
         {
-            get { return ((ISCRPrintReportOptions)settings).NumberOfCopies; }
-            set { ((ISCRPrintReportOptions)settings).NumberOfCopies = value; }
+            get { return settings.NumberOfCopies; }
+            set { settings.NumberOfCopies = value; }
         }
 
         public int FromPage
@@ -167,8 +167,8 @@ namespace GaltaVex
 
         public string PrinterName
         {
-            get { return ((ISCRPrintReportOptions)settings).PrinterName; }
-            set { ((ISCRPrintReportOptions)settings).PrinterName = value; }
+            get { return settings.PrinterName; }
+            set { settings.PrinterName = value; }
         }
 
         public int ToPage
@@ -291,8 +291,8 @@ namespace GaltaVex
         /// </summary>
         public virtual string Name
         {
-            get { return ((ISCRParameterField)crpeParameterField).Name; }
-            set { ((ISCRParameterField)crpeParameterField).Name = value; }
+            get { return crpeParameterField.Name; }
+            set { crpeParameterField.Name = value; }
         }
 
         /// <summary>
@@ -301,10 +301,10 @@ namespace GaltaVex
         /// </summary>
         public void ClearCurrentValues()
         {
-            if (((ISCRParameterField)crpeParameterField).AllowMultiValue)
+            if (crpeParameterField.AllowMultiValue)
             {
                 Utils.log("ClearCurrentValues(\"" + Name + "\"); ReportName = " + reportName, LOG_LEVEL.DEBUG);
-                ((ISCRValues)((ISCRParameterField)crpeParameterField).CurrentValues).RemoveAll();
+                crpeParameterField.CurrentValues.RemoveAll();
             }
         }
 
@@ -357,24 +357,24 @@ namespace GaltaVex
                 }
 
             // Makes sure a collection exists before it is cloned for multi-value parameters.
-            if (((ISCRParameterField)crpeParameterField).CurrentValues == null) ((ISCRParameterField)crpeParameterField).CurrentValues = new Values();
+            if (crpeParameterField.CurrentValues == null) crpeParameterField.CurrentValues = new Values();
             Utils.log("AddCurrentValue(\"" + Name + "\", " + Convert.ToString(parameterValue) + "); ReportName = " + reportName, LOG_LEVEL.TRACE);
 
             // For multi-value parameters a copy of the current values is extended and written back
             // as a whole through the controller. The field's own collection is not changed in
             // place. Repeated calls therefore accumulate values, and the same value added twice is
             // stored twice.
-            if (((ISCRParameterField)crpeParameterField).AllowMultiValue)
+            if (crpeParameterField.AllowMultiValue)
             {
                 val = new ParameterFieldDiscreteValue();
-                ((ISCRParameterFieldDiscreteValue)val).Value = parameterValue;
-                newParameterValues = ((ISCRParameterField)crpeParameterField).CurrentValues.Clone(true);
-                ((ISCRValues)newParameterValues).Add(val);
-                ((ISCRParameterFieldController)((ISCRDataDefController)dataDefController).ParameterFieldController).SetCurrentValues(reportName, ((ISCRParameterField)crpeParameterField).Name, newParameterValues);
+                val.Value = parameterValue;
+                newParameterValues = crpeParameterField.CurrentValues.Clone(true);
+                newParameterValues.Add(val);
+                dataDefController.ParameterFieldController.SetCurrentValues(reportName, crpeParameterField.Name, newParameterValues);
             }
             else
             {
-                ((ISCRParameterFieldController)((ISCRDataDefController)dataDefController).ParameterFieldController).SetCurrentValue(reportName, ((ISCRParameterField)crpeParameterField).Name, parameterValue);
+                dataDefController.ParameterFieldController.SetCurrentValue(reportName, crpeParameterField.Name, parameterValue);
             }
         }
 
@@ -383,7 +383,7 @@ namespace GaltaVex
         /// </summary>
         public bool AllowMultipleValues
         {
-            get { return ((ISCRParameterField)crpeParameterField).AllowMultiValue; }
+            get { return crpeParameterField.AllowMultiValue; }
         }
 
         /// <summary>
@@ -398,7 +398,7 @@ namespace GaltaVex
                 // the clob types, maps to StringParameter. Types with no mapping fall to
                 // UnsupportdedParameter, and AddCurrentValue passes values for those types through
                 // unconverted.
-                switch (((ISCRParameterField)crpeParameterField).Type)
+                switch (crpeParameterField.Type)
                 {
                     case CrFieldValueTypeEnum.crFieldValueTypeInt8sField:
                         return V8ParamFieldType.NumberParameter;
@@ -477,7 +477,7 @@ namespace GaltaVex
 
         public string Prompt
         {
-            get { return ((ISCRParameterField)crpeParameterField).Description; }
+            get { return crpeParameterField.Description; }
         }
         #endregion
 
@@ -498,12 +498,12 @@ namespace GaltaVex
         internal V8ParamFields(Fields parameterFields, DataDefController dataDef, String reportName)
         {
             _parameterFields = parameterFields;
-            foreach (ParameterField field in ((ISCRFields)parameterFields))
+            foreach (ParameterField field in parameterFields)
             {
                 // Parameters whose names start with "Pm-" are left out of this list, so index
                 // positions and getParamByName only ever see the other parameters. The prefix
                 // match is case-sensitive.
-                if (!((ISCRParameterField)field).Name.StartsWith("Pm-")) this.Add(new V8ParameterField(field, dataDef, reportName));
+                if (!field.Name.StartsWith("Pm-")) this.Add(new V8ParameterField(field, dataDef, reportName));
             }
         }
 
@@ -569,7 +569,7 @@ namespace GaltaVex
         /// </summary>
         internal void reportLoaded()
         {
-            _tables = new V8Tables(((ISCRDatabase)_report.Database).Tables);
+            _tables = new V8Tables(_report.Database.Tables);
         }
 
         #endregion
@@ -580,7 +580,7 @@ namespace GaltaVex
         {
             get
             {
-                return ((ISCRFields)((ISCRDataDefinition)_report.DataDefinition).FormulaFields).Count;
+                return _report.DataDefinition.FormulaFields.Count;
             }
         }
 
@@ -595,8 +595,8 @@ namespace GaltaVex
         /// </summary>
         public string RecordSelectionFormula
         {
-            get { return ((ISCRFilterController)((ISCRDataDefController)_report.DataDefController).RecordFilterController).GetFormulaText(); }
-            set { ((ISCRFilterController)((ISCRDataDefController)_report.DataDefController).RecordFilterController).SetFormulaText(value); }
+            get { return _report.DataDefController.RecordFilterController.GetFormulaText(); }
+            set { _report.DataDefController.RecordFilterController.SetFormulaText(value); }
         }
         /// <summary>
         /// Returns or sets the group selection formula used by a report.
@@ -608,8 +608,8 @@ namespace GaltaVex
         /// </summary>
         public string GroupSelectionFormula
         {
-            get { return ((ISCRFilterController)((ISCRDataDefController)_report.DataDefController).GroupFilterController).GetFormulaText(); }
-            set { ((ISCRFilterController)((ISCRDataDefController)_report.DataDefController).GroupFilterController).SetFormulaText(value); }
+            get { return _report.DataDefController.GroupFilterController.GetFormulaText(); }
+            set { _report.DataDefController.GroupFilterController.SetFormulaText(value); }
         }
 
         /// <summary>
@@ -630,7 +630,7 @@ namespace GaltaVex
         /// </summary>
         public V8ParameterField getParamByName(String parameterName)
         {
-            ParameterField parameterField = (ParameterField)((ISCRFields)((ISCRDataDefinition)((ISCRDataDefController)_report.DataDefController).DataDefinition).ParameterFields).FindField(parameterName, CrFieldDisplayNameTypeEnum.crFieldDisplayNameName, CeLocale.ceLocaleUserDefault);
+            ParameterField parameterField = (ParameterField)_report.DataDefController.DataDefinition.ParameterFields.FindField(parameterName, CrFieldDisplayNameTypeEnum.crFieldDisplayNameName, CeLocale.ceLocaleUserDefault);
             if (parameterField == null) return null;
             return new V8ParameterField(parameterField, _report.DataDefController, Name);
         }
@@ -640,8 +640,8 @@ namespace GaltaVex
         /// </summary>
         internal void ResetData()
         {
-            ((ISCRDataDefController)_report.DataDefController).ResetData(	true);
-            ((ISCRDataDefController)_report.DataDefController).ResetData(false);
+            _report.DataDefController.ResetData(true);
+            _report.DataDefController.ResetData(false);
         }
 
         #endregion
@@ -675,7 +675,7 @@ namespace GaltaVex
         /// </summary>
         internal void reportLoaded()
         {
-            _tables = new V8Tables(((ISCRDatabase)((ISCRDataDefController)((ISCRSubreportClientDocument)_subreport).DataDefController).Database).Tables);
+            _tables = new V8Tables(_subreport.DataDefController.Database.Tables);
         }
         #endregion
 
@@ -684,7 +684,7 @@ namespace GaltaVex
         {
             get
             {
-                return ((ISCRFields)((ISCRDataDefinition)((ISCRDataDefController)((ISCRSubreportClientDocument)_subreport).DataDefController).DataDefinition).FormulaFields).Count;
+                return _subreport.DataDefController.DataDefinition.FormulaFields.Count;
             }
         }
 
@@ -699,8 +699,8 @@ namespace GaltaVex
         /// </summary>
         public string RecordSelectionFormula
         {
-            get { return ((ISCRFilterController)((ISCRDataDefController)((ISCRSubreportClientDocument)_subreport).DataDefController).RecordFilterController).GetFormulaText(); }
-            set { ((ISCRFilterController)((ISCRDataDefController)((ISCRSubreportClientDocument)_subreport).DataDefController).RecordFilterController).SetFormulaText(value); }
+            get { return _subreport.DataDefController.RecordFilterController.GetFormulaText(); }
+            set { _subreport.DataDefController.RecordFilterController.SetFormulaText(value); }
         }
         /// <summary>
         /// Returns or sets the group selection formula used by a report.
@@ -712,15 +712,15 @@ namespace GaltaVex
         /// </summary>
         public string GroupSelectionFormula
         {
-            get { return ((ISCRFilterController)((ISCRDataDefController)((ISCRSubreportClientDocument)_subreport).DataDefController).GroupFilterController).GetFormulaText(); }
-            set { ((ISCRFilterController)((ISCRDataDefController)((ISCRSubreportClientDocument)_subreport).DataDefController).GroupFilterController).SetFormulaText(value); }
+            get { return _subreport.DataDefController.GroupFilterController.GetFormulaText(); }
+            set { _subreport.DataDefController.GroupFilterController.SetFormulaText(value); }
         }
 
         public string Name
         {
             get
             {
-                return ((ISCRSubreportClientDocument)_subreport).Name;
+                return _subreport.Name;
             }
         }
         #endregion
@@ -732,14 +732,14 @@ namespace GaltaVex
         /// </summary>
         public V8ParameterField getParamByName(String parameterName)
         {
-            ParameterField parameterField = (ParameterField)((ISCRFields)((ISCRDataDefinition)((ISCRDataDefController)((ISCRSubreportClientDocument)_subreport).DataDefController).DataDefinition).ParameterFields).FindField(parameterName, CrFieldDisplayNameTypeEnum.crFieldDisplayNameName, CeLocale.ceLocaleUserDefault);
+            ParameterField parameterField = (ParameterField)_subreport.DataDefController.DataDefinition.ParameterFields.FindField(parameterName, CrFieldDisplayNameTypeEnum.crFieldDisplayNameName, CeLocale.ceLocaleUserDefault);
             if (parameterField == null) return null;
-            return new V8ParameterField(parameterField, ((ISCRSubreportClientDocument)_subreport).DataDefController, Name);
+            return new V8ParameterField(parameterField, _subreport.DataDefController, Name);
         }
         internal void ResetData()
         {
-            ((ISCRDataDefController)((ISCRSubreportClientDocument)_subreport).DataDefController).ResetData(true);
-            ((ISCRDataDefController)((ISCRSubreportClientDocument)_subreport).DataDefController).ResetData(false);
+            _subreport.DataDefController.ResetData(true);
+            _subreport.DataDefController.ResetData(false);
         }
         #endregion
 
@@ -765,7 +765,7 @@ namespace GaltaVex
             this.Add(new V8ReportMain(report));
 
             _report = report;
-            foreach (String name in ((ISCRSubreportController)_report.SubreportController).QuerySubreportNames())
+            foreach (String name in _report.SubreportController.QuerySubreportNames())
             {
                 this.Add(new V8SubReport(_report.SubreportController, name));
             }

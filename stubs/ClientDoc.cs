@@ -22,13 +22,7 @@ namespace CrystalDecisions.ReportAppServer.ClientDoc
         void Close();
     }
 
-    public interface ISCRSubreportClientDocument
-    {
-        string Name { get; }
-        DataDefController DataDefController { get; }
-    }
-
-    public class SubreportClientDocument : ISCRSubreportClientDocument
+    public class SubreportClientDocument
     {
         internal SubreportClientDocument(string name, DataDefController dataDefController)
         {

@@ -11,13 +11,7 @@ using CrystalDecisions.ReportAppServer.ReportDefModel;
 
 namespace CrystalDecisions.ReportAppServer.Controllers
 {
-    public interface ISCRFilterController
-    {
-        string GetFormulaText();
-        void SetFormulaText(string text);
-    }
-
-    public class FilterController : ISCRFilterController
+    public class FilterController
     {
         private string text = "";
 
@@ -32,17 +26,11 @@ namespace CrystalDecisions.ReportAppServer.Controllers
         }
     }
 
-    public interface ISCRParameterFieldController
-    {
-        void SetCurrentValue(string reportName, string name, object value);
-        void SetCurrentValues(string reportName, string name, Values values);
-    }
-
     /// <summary>
     /// Sets the parameters of the main report when reportName is "", and of the subreport of that
     /// name otherwise, whichever report's controller it is.
     /// </summary>
-    public class ParameterFieldController : ISCRParameterFieldController
+    public class ParameterFieldController
     {
         private ReportClientDocument document;
 
@@ -68,20 +56,10 @@ namespace CrystalDecisions.ReportAppServer.Controllers
         }
     }
 
-    public interface ISCRDataDefController
-    {
-        DataDefinition DataDefinition { get; }
-        Database Database { get; }
-        ParameterFieldController ParameterFieldController { get; }
-        FilterController RecordFilterController { get; }
-        FilterController GroupFilterController { get; }
-        void ResetData(bool discardSavedData);
-    }
-
     /// <summary>
     /// Holds one report's data: the main report's or a subreport's.
     /// </summary>
-    public class DataDefController : ISCRDataDefController
+    public class DataDefController
     {
         internal DataDefController(ReportClientDocument document)
         {
@@ -134,12 +112,7 @@ namespace CrystalDecisions.ReportAppServer.Controllers
         }
     }
 
-    public interface ISCRSubreportController
-    {
-        string[] QuerySubreportNames();
-    }
-
-    public class SubreportController : ISCRSubreportController
+    public class SubreportController
     {
         internal List<SubreportClientDocument> subreports = new List<SubreportClientDocument>();
 
@@ -164,17 +137,7 @@ namespace CrystalDecisions.ReportAppServer.Controllers
         }
     }
 
-    public interface ISCRPrintReportOptions
-    {
-        string PrinterName { get; set; }
-        int NumberOfCopies { get; set; }
-        bool Collated { get; set; }
-        CrPrinterDuplexEnum PrinterDuplex { get; }
-        void RemoveAllPrinterPageRanges();
-        void AddPrinterPageRange(int startPageNumber, int endPageNumber);
-    }
-
-    public class PrintReportOptions : ISCRPrintReportOptions
+    public class PrintReportOptions
     {
         internal List<string> pageRanges = new List<string>();
 

@@ -67,12 +67,7 @@ namespace CrystalDecisions.ReportAppServer.DataDefModel
 
     public class Tables : List<ISCRTable> { }
 
-    public interface ISCRDatabase
-    {
-        Tables Tables { get; }
-    }
-
-    public class Database : ISCRDatabase
+    public class Database
     {
         public Tables Tables { get; } = new Tables();
 
@@ -98,13 +93,7 @@ namespace CrystalDecisions.ReportAppServer.DataDefModel
         }
     }
 
-    public interface ISCRFields : IEnumerable
-    {
-        int Count { get; }
-        Field FindField(string name, CrFieldDisplayNameTypeEnum displayNameType, CeLocale locale);
-    }
-
-    public class Fields : List<Field>, ISCRFields
+    public class Fields : List<Field>
     {
         // Gives null when no field has that name.
         public Field FindField(string name, CrFieldDisplayNameTypeEnum displayNameType, CeLocale locale)
@@ -113,16 +102,7 @@ namespace CrystalDecisions.ReportAppServer.DataDefModel
         }
     }
 
-    public interface ISCRParameterField
-    {
-        string Name { get; set; }
-        string Description { get; }
-        bool AllowMultiValue { get; }
-        CrFieldValueTypeEnum Type { get; }
-        Values CurrentValues { get; set; }
-    }
-
-    public class ParameterField : Field, ISCRParameterField
+    public class ParameterField : Field
     {
         public string Description { get; set; }
         public bool AllowMultiValue { get; set; }
@@ -135,23 +115,12 @@ namespace CrystalDecisions.ReportAppServer.DataDefModel
         }
     }
 
-    public interface ISCRParameterFieldDiscreteValue
-    {
-        object Value { get; set; }
-    }
-
-    public class ParameterFieldDiscreteValue : ISCRParameterFieldDiscreteValue
+    public class ParameterFieldDiscreteValue
     {
         public object Value { get; set; }
     }
 
-    public interface ISCRValues
-    {
-        void Add(ParameterFieldDiscreteValue value);
-        void RemoveAll();
-    }
-
-    public class Values : List<ParameterFieldDiscreteValue>, ISCRValues
+    public class Values : List<ParameterFieldDiscreteValue>
     {
         public void RemoveAll()
         {
@@ -167,13 +136,7 @@ namespace CrystalDecisions.ReportAppServer.DataDefModel
         }
     }
 
-    public interface ISCRDataDefinition
-    {
-        Fields ParameterFields { get; }
-        Fields FormulaFields { get; }
-    }
-
-    public class DataDefinition : ISCRDataDefinition
+    public class DataDefinition
     {
         public Fields ParameterFields { get; } = new Fields();
         public Fields FormulaFields { get; } = new Fields();

@@ -24,14 +24,7 @@ namespace CrystalDecisions.ReportAppServer.ReportDefModel
 
     public enum CrPrinterDuplexEnum { crPrinterDuplexDefault, crPrinterDuplexSimplex, crPrinterDuplexHorizontal, crPrinterDuplexVertical }
 
-    public interface ISCRPrintOptions
-    {
-        CrPaperSizeEnum PaperSize { get; set; }
-        CrPaperOrientationEnum PaperOrientation { get; set; }
-        CrPaperSourceEnum PaperSource { get; set; }
-    }
-
-    public class PrintOptions : ISCRPrintOptions
+    public class PrintOptions
     {
         public CrPaperSizeEnum PaperSize { get; set; }
         public CrPaperOrientationEnum PaperOrientation { get; set; }

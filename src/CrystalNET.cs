@@ -327,10 +327,6 @@ namespace GaltaVex
                     throw new Exception(s);
                 }
 			
-				finally
-				{
-				}
-			
 				_reportName = fileName;
 			}
 
@@ -370,8 +366,6 @@ namespace GaltaVex
 
 					}
 					rcd.PrintOutputController.PrintReport(printerSettings.getSettings());
-					if (rc != null) rc = null;
-					if (rpc != null) rpc = null;
 				}
 				catch (Exception e)
 				{
@@ -527,7 +521,7 @@ namespace GaltaVex
 			CrReportExportFormatEnum format = (CrReportExportFormatEnum) exportFormat;			
 			try
             {
-                Utils.Export(rcd, crpe, (CrReportExportFormatEnum)exportFormat, ExportOptions, fileName);			
+                Utils.Export(rcd, crpe, format, ExportOptions, fileName);			
 			}
 			catch (Exception e)
 			{
@@ -536,9 +530,6 @@ namespace GaltaVex
 				if (e.InnerException != null)
 					s +="\r\n"+e.InnerException.Message;
 				throw new Exception(s);
-			}
-			finally
-			{
 			}
 			log(instanceID,"exnd export",LOG_LEVEL.TRACE);
 			// HTML post-processing runs only after the export succeeded.
@@ -551,7 +542,7 @@ namespace GaltaVex
 		}
 		private void CheckParameters()
 		{
-			foreach(object v in (System.Collections.ICollection)Subreports)
+			foreach(object v in Subreports)
 			{
 				V8Report sr = (V8Report)v;
 			}
@@ -720,7 +711,6 @@ namespace GaltaVex
 			propertyBag.set_StringValue("QE_DatabaseType", "Oracle Server");  
 			propertyBag.set_StringValue("SSO Enabled", "false");
 			propertyBag.set_StringValue("Database DLL", "crdb_oracle.dll"); 
-            logonProps = new CrystalDecisions.ReportAppServer.DataDefModel.PropertyBag();
 			logonProps.set_StringValue("Trusted Connection", "false");
 			logonProps.set_StringValue("Server", serverName);
 			propertyBag.Add("QE_LogonProperties", logonProps);

@@ -33,7 +33,7 @@ namespace GaltaVex
 			//
 			InitializeComponent();
 
-			crpe = (ReportDocument)aCrpe;
+			crpe = aCrpe;
 			// aRep must implement ISCDReportClientDocument, or the cast throws
 			// InvalidCastException.
 			rcd = (ISCDReportClientDocument)aRep;
@@ -266,8 +266,7 @@ namespace GaltaVex
 			// viewer does.
 			if(e.KeyChar == Convert.ToChar(27))
 			{
-				System.Windows.Forms.Form tmpVar = this;
-				tmpVar.Close();
+				this.Close();
 			}
 		}
         #region Windows Form Designer generated code

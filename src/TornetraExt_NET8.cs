@@ -783,8 +783,7 @@ namespace GaltaVex
         /// </summary>
         public V8Report getSubReportByIndex(int index)
         {
-            V8Report report = (V8Report)this[index];
-            return report;
+            return (V8Report)this[index];
         }
         /// <summary>
         /// Resets only the subreports. The main report at index 0 is skipped by the type check.

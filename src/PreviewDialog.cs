@@ -246,7 +246,7 @@ namespace GaltaVex
 						resultFormat = CrReportExportFormatEnum.crReportExportFormatXML;
 						break;
 					case 9 :
-						resultFormat = (CrReportExportFormatEnum)4;
+						resultFormat = CrReportExportFormatEnum.crReportExportFormatHTML40;
 						break;
 					case 10 :
 						resultFormat = CrReportExportFormatEnum.crReportExportFormatText;
@@ -262,9 +262,8 @@ namespace GaltaVex
 
 		private void PreviewDialog_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			// Character 27 is Escape. KeyPreview is set, so the form sees the key before the
-			// viewer does.
-			if(e.KeyChar == Convert.ToChar(27))
+			// KeyPreview is set, so the form sees the Escape key before the viewer does.
+			if(e.KeyChar == (char)Keys.Escape)
 			{
 				this.Close();
 			}

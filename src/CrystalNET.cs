@@ -462,11 +462,11 @@ namespace GaltaVex
 		/// </summary>
 		private void transformHtmlFiles(string fileName, FileInfo fileInfo)
 		{
-			string htmlFileName = Path.ChangeExtension(new FileInfo(this.ReportName).Name, null);			
+			string pagesFolderName = Path.ChangeExtension(new FileInfo(this.ReportName).Name, null);			
 			string exportedExtension = fileInfo.Extension.ToLower();
-			string htmlFilePath = fileInfo.DirectoryName + "\\" + htmlFileName +  "\\";
+			string htmlFilePath = fileInfo.DirectoryName + "\\" + pagesFolderName +  "\\";
 			string exportedFileName =  Path.ChangeExtension(fileInfo.Name, null);
-			string pages_folder = fileInfo.DirectoryName + "\\" + htmlFileName;
+			string pages_folder = fileInfo.DirectoryName + "\\" + pagesFolderName;
 			DirectoryInfo htmlDir = new DirectoryInfo(htmlFilePath);
 			FileInfo[] htmlFiles = htmlDir.GetFiles(exportedFileName + "*.htm*");
 			foreach (FileInfo f in htmlFiles)
@@ -484,8 +484,8 @@ namespace GaltaVex
 				// move the exported file into
 				// the target directory
 				
-				FileInfo exportedF2 = new FileInfo(exportedFile);
-				String file = fileInfo.DirectoryName + "\\" + exportedF2.Name;
+				FileInfo exportedFileInfo = new FileInfo(exportedFile);
+				String file = fileInfo.DirectoryName + "\\" + exportedFileInfo.Name;
 				File.Delete(file);
 				File.Move(exportedFile, file); 
 
@@ -593,9 +593,9 @@ namespace GaltaVex
 		/// </summary>
 		public void ClearParameters()
 		{
-			string a = ReportName;
+			string reportName = ReportName;
 			ReportName = "";
-			ReportName = a;
+			ReportName = reportName;
 			foreach (V8ParameterField p in ParamFields)
 			{
 				p.ClearCurrentValues();
@@ -749,7 +749,7 @@ namespace GaltaVex
 			log(instanceID, "start setLocation", LOG_LEVEL.TRACE);
 			if (serverName != null)
 			{
-				CrystalDecisions.ReportAppServer.DataDefModel.ISCRTable crTable2;
+				CrystalDecisions.ReportAppServer.DataDefModel.ISCRTable newTable;
 				CrystalDecisions.ReportAppServer.Controllers.DatabaseController dbController = rcd.DatabaseController;
 
 				CrystalDecisions.ReportAppServer.Controllers.SubreportController subreportController = rcd.SubreportController;
@@ -759,18 +759,18 @@ namespace GaltaVex
 				// since the subreports keep their own database.
 				foreach (CrystalDecisions.ReportAppServer.DataDefModel.ISCRTable crTable in rcd.Database.Tables)
 				{
-					crTable2 = GetNewTable(crTable, serverName, userID, userID, password);
-					dbController.SetTableLocation(crTable, crTable2);
+					newTable = GetNewTable(crTable, serverName, userID, userID, password);
+					dbController.SetTableLocation(crTable, newTable);
 				}
 
 
-				foreach (string q in subreportController.QuerySubreportNames())
+				foreach (string subreportName in subreportController.QuerySubreportNames())
 				{
-					foreach (CrystalDecisions.ReportAppServer.DataDefModel.ISCRTable crTable in subreportController.GetSubreportDatabase(q).Tables)
+					foreach (CrystalDecisions.ReportAppServer.DataDefModel.ISCRTable crTable in subreportController.GetSubreportDatabase(subreportName).Tables)
 					{
-						crTable2 = GetNewTable(crTable, serverName, databaseName, userID, password);
+						newTable = GetNewTable(crTable, serverName, databaseName, userID, password);
 
-						subreportController.SetTableLocation(q, crTable, crTable2);
+						subreportController.SetTableLocation(subreportName, crTable, newTable);
 					}
 				}
 				log(instanceID, "end setLocation", LOG_LEVEL.TRACE);

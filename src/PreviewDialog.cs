@@ -104,7 +104,7 @@ namespace GaltaVex
             }
         }
 
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void PreviewDialog_Load(object sender, System.EventArgs e)
 		{
 			ConfigureCrystalReports();
 
@@ -330,7 +330,7 @@ namespace GaltaVex
             this.Name = "PreviewDialog";
             this.Text = "Preview";
             this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.PreviewDialog_Load);
             this.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.PreviewDialog_KeyPress);
             this.ResumeLayout(false);
             this.PerformLayout();

@@ -27,7 +27,7 @@ namespace GaltaVex
         #region Construction...
         internal V8PrintOptions(PrintOutputController ctrl, V8PrinterSettings opt)
         {
-            PrintOptions = opt;
+            printerSettings = opt;
             printOutputController = ctrl;
         }
         public V8PrintOptions() { }
@@ -85,9 +85,9 @@ namespace GaltaVex
 
         public V8PrinterDuplex PrinterDuplex
         {
-            // Read from the print report options held in PrintOptions, not from the controller's
+            // Read from the print report options held in printerSettings, not from the controller's
             // print options used by the paper properties above.
-            get { return PrintOptions.CanDuplex; }
+            get { return printerSettings.CanDuplex; }
         }
 
         /// <summary>
@@ -95,12 +95,12 @@ namespace GaltaVex
         /// </summary> 
         public string PrinterName
         {
-            get { return PrintOptions.PrinterName; }
-            set { PrintOptions.PrinterName = value; }
+            get { return printerSettings.PrinterName; }
+            set { printerSettings.PrinterName = value; }
         }
         #endregion
 
-        internal V8PrinterSettings PrintOptions;
+        internal V8PrinterSettings printerSettings;
         internal CrystalDecisions.ReportAppServer.Controllers.PrintOutputController printOutputController;
     }
 

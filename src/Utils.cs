@@ -68,17 +68,17 @@ namespace GaltaVex
 				FileInfo fileInfo = new FileInfo(fileName);
 					
 				CrystalDecisions.Shared.HTMLFormatOptions htmlFormatOptions = CrystalDecisions.Shared.ExportOptions.CreateHTMLFormatOptions();
-                CrystalDecisions.Shared.ExportOptions exportOptions1 = new CrystalDecisions.Shared.ExportOptions();
+                CrystalDecisions.Shared.ExportOptions htmlExportOptions = new CrystalDecisions.Shared.ExportOptions();
 					
 				htmlFormatOptions.HTMLFileName = fileName;
 				htmlFormatOptions.HTMLEnableSeparatedPages = exportOptions.HtmlSeparatePages;
 				htmlFormatOptions.HTMLHasPageNavigator = exportOptions.HtmlPageNavigator;
 				htmlFormatOptions.HTMLBaseFolderName = fileInfo.DirectoryName;
-				exportOptions1.ExportFormatOptions = htmlFormatOptions;
-				exportOptions1.ExportDestinationType = CrystalDecisions.Shared.ExportDestinationType.DiskFile;
-				exportOptions1.ExportFormatType = CrystalDecisions.Shared.ExportFormatType.HTML40;
+				htmlExportOptions.ExportFormatOptions = htmlFormatOptions;
+				htmlExportOptions.ExportDestinationType = CrystalDecisions.Shared.ExportDestinationType.DiskFile;
+				htmlExportOptions.ExportFormatType = CrystalDecisions.Shared.ExportFormatType.HTML40;
 
-				crpe.Export(exportOptions1);
+				crpe.Export(htmlExportOptions);
 			}
 			else
 			{

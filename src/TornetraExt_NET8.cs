@@ -189,7 +189,7 @@ namespace GaltaVex
         /// either value, that range is what getSettings passes on.
         /// </summary>
         private int fromPage = 1;
-        private int toPage = 32767;
+        private int toPage = Int16.MaxValue;
     }
 
 

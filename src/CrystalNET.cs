@@ -501,8 +501,9 @@ namespace GaltaVex
 				Directory.CreateDirectory(fileInfo.DirectoryName + "\\images");
 				foreach (FileInfo f in htmlFiles)
 				{			
-					File.Delete(fileInfo.DirectoryName + "\\images\\" + f.Name);
-					File.Move(f.FullName, fileInfo.DirectoryName + "\\images\\" + f.Name);
+					string image = fileInfo.DirectoryName + "\\images\\" + f.Name;
+					File.Delete(image);
+					File.Move(f.FullName, image);
 				} 
 				Directory.Delete(pages_folder + "\\images", true);
 			}
